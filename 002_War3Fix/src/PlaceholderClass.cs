@@ -1,0 +1,7 @@
+namespace War3Fix
+{
+    public class PlaceholderClass
+    {
+
+    }
+}
