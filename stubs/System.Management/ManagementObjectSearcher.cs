@@ -1,0 +1,43 @@
+// Stand-in for WMI's System.Management, which Mono leaves unimplemented, with only what ScreenClass
+// calls. It serves Win32_VideoController alone: one display adapter, whose refresh rates come from
+// the environment variable DISPLAY_REFRESH="current,max,min"; unset, there is no adapter. A query
+// of any other class yields nothing.
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace System.Management
+{
+    public class ManagementObjectSearcher
+    {
+        private readonly string queryString;
+
+        public ManagementObjectSearcher(string queryString)
+        {
+            this.queryString = queryString;
+        }
+
+        public IEnumerable<ManagementObject> Get()
+        {
+            string rates = Environment.GetEnvironmentVariable("DISPLAY_REFRESH");
+            if (rates != null && Regex.IsMatch(queryString, @"\bfrom\s+Win32_VideoController\s*$", RegexOptions.IgnoreCase))
+            {
+                string[] rate = rates.Split(',');
+                ManagementObject adapter = new ManagementObject();
+                adapter.properties["CurrentRefreshRate"] = uint.Parse(rate[0]);
+                adapter.properties["MaxRefreshRate"] = uint.Parse(rate[1]);
+                adapter.properties["MinRefreshRate"] = uint.Parse(rate[2]);
+                yield return adapter;
+            }
+        }
+    }
+
+    public class ManagementObject
+    {
+        internal readonly Dictionary<string, object> properties = new Dictionary<string, object>();
+
+        public object this[string propertyName]
+        {
+            get { return properties[propertyName]; }
+        }
+    }
+}
