@@ -36,7 +36,8 @@ namespace War3Fix.Tests
         }
 
         // Runs CraftFunction as the font button does, choosing fontFile in its open-file dialog
-        // (null cancels it), and gives the texts of the message boxes it shows, closing each.
+        // (null cancels it), and gives the texts of the message boxes it shows, closing each. Mono's
+        // message box draws its text itself and keeps it in the field msgbox_text.
         private static List<string> Craft(string fontFile)
         {
             List<string> messages = new List<string>();

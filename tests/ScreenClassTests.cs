@@ -49,7 +49,6 @@ namespace War3Fix.Tests
             string war3 = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "war3");
             Directory.CreateDirectory(Path.GetDirectoryName(war3));
             File.Copy("/bin/sleep", war3);
-            Process.Start("chmod", "+x " + war3).WaitForExit();
             using (Process game = Process.Start(war3, "30"))
             {
                 Assert.False(ScreenClass.IsNotStart());
