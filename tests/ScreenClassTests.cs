@@ -39,6 +39,8 @@ namespace War3Fix.Tests
             Environment.SetEnvironmentVariable("DISPLAY_REFRESH", "60,75,56");
             Assert.Equal(new[] { "60", "75", "56" }, ScreenClass.getRefrash1());
             Assert.Equal("60", ScreenClass.getRefrash2());
+            Environment.SetEnvironmentVariable("DISPLAY_REFRESH", "60,,");
+            Assert.Equal(new[] { "60", "", "" }, ScreenClass.getRefrash1());
             Environment.SetEnvironmentVariable("DISPLAY_REFRESH", null);
             Assert.Equal(new[] { "", "", "" }, ScreenClass.getRefrash1());
         }

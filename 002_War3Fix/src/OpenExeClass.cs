@@ -9,7 +9,7 @@ namespace War3Fix
         [DllImport("user32.dll", SetLastError = true)]
         private static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
         [DllImport("user32.dll", SetLastError = true)]
-        private static extern Int64 SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
+        private static extern IntPtr SetParent(IntPtr hWndChild, IntPtr hWndNewParent);
         [DllImport("user32.dll", SetLastError = true)]
         private static extern Boolean MoveWindow(IntPtr hwnd, int x, int y, int cx, int cy, Boolean repaint);
         private static System.Diagnostics.Process process = null; //2002.2.22
@@ -38,8 +38,9 @@ namespace War3Fix
             {
                 openexeState = false;
                 System.Windows.Forms.MessageBox.Show(fm, e.Message, "Error");
+                return openexeState;
             }
-            Int64 aa = SetParent(appWin, fm.Handle);
+            Int64 aa = SetParent(appWin, fm.Handle).ToInt64();
             if (aa > 0)
             {
                 bool bb = MoveWindow(appWin, 0, 0, fm.Width + 2, fm.Height, true);

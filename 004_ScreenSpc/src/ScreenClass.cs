@@ -44,13 +44,12 @@ namespace ScreenSpc
                 // Only the primary screen is measured, not the combined area of several monitors.
                 height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
                 width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
+                Screen = "桌面：" + width + "x" + height;
             }
             catch
             {
                 Screen = "桌面：获取失败！";
             }
-            // Width and height start at 0, so a failed read still yields "桌面：0x0".
-            Screen = "桌面：" + width + "x" + height;
             return Screen;
         }
 
@@ -90,12 +89,13 @@ namespace ScreenSpc
             string currentrr = string.Empty;
             ManagementObjectSearcher query = new ManagementObjectSearcher("select * from Win32_VideoController");
             // With several adapters, each pass overwrites the values, so the last adapter returned
-            // wins; with no adapters all three stay empty strings.
+            // wins; with no adapters all three stay empty strings, and a rate that the adapter does not
+            // report is an empty string too.
             foreach (ManagementObject mo in query.Get())
             {
-                max = mo["MaxRefreshRate"].ToString();//最大刷新频率
-                min = mo["MinRefreshRate"].ToString();//最小刷新频率
-                currentrr = mo["CurrentRefreshRate"].ToString();//当前刷新频率
+                max = Convert.ToString(mo["MaxRefreshRate"]);//最大刷新频率
+                min = Convert.ToString(mo["MinRefreshRate"]);//最小刷新频率
+                currentrr = Convert.ToString(mo["CurrentRefreshRate"]);//当前刷新频率
             }
             // Order is fixed as current, max, min, and callers index the array by that position.
             strReturn = new string[] { currentrr, max, min };

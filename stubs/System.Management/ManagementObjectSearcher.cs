@@ -1,7 +1,7 @@
 // Stand-in for WMI's System.Management, which Mono leaves unimplemented, with only what ScreenClass
 // calls. It serves Win32_VideoController alone: one display adapter, whose refresh rates come from
-// the environment variable DISPLAY_REFRESH="current,max,min"; unset, there is no adapter. A query
-// of any other class yields nothing.
+// the environment variable DISPLAY_REFRESH="current,max,min"; unset, there is no adapter, and an
+// empty field is a rate that the adapter does not report. A query of any other class yields nothing.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
@@ -23,9 +23,9 @@ namespace System.Management
             {
                 string[] rate = rates.Split(',');
                 ManagementObject adapter = new ManagementObject();
-                adapter.properties["CurrentRefreshRate"] = uint.Parse(rate[0]);
-                adapter.properties["MaxRefreshRate"] = uint.Parse(rate[1]);
-                adapter.properties["MinRefreshRate"] = uint.Parse(rate[2]);
+                string[] names = { "CurrentRefreshRate", "MaxRefreshRate", "MinRefreshRate" };
+                for (int i = 0; i < names.Length; i++)
+                    adapter.properties[names[i]] = rate[i] == string.Empty ? null : (object)uint.Parse(rate[i]);
                 yield return adapter;
             }
         }
