@@ -49,7 +49,7 @@ namespace FontCraft
             String CraftWarcraftDir = RegOperator.Getkey(Microsoft.Win32.Registry.CurrentUser,
                                                       CraftRegPath, @"War3CD");
             // A missing registry value or key stops the run before any file is touched.
-            if (CraftWarcraftDir == String.Empty || CraftWarcraftDir == null || CraftWarcraftDir == "")
+            if (CraftWarcraftDir == String.Empty || CraftWarcraftDir == null)
             {
                 MessageBox.Show("找不到魔兽安装目录或你的魔兽已经损坏，建议你先修复一下注册表！",
                     @"FontCraft by fentania");
@@ -58,7 +58,7 @@ namespace FontCraft
             // standardize war3patch.mpq path
             String mpqName = String.Empty;
             Boolean CraftPin = false;//store result
-            String recompareResult = String.Empty;
+            String recompressResult = String.Empty;
             // This keeps exactly one backslash before the file name. For example, "C:\Games\" and
             // "C:\Games" both become "C:\Games\war3patch.mpq". Substring needs a non-empty string,
             // which the check above guarantees.
@@ -73,14 +73,14 @@ namespace FontCraft
             String fontName = getFontName();
             // A cancelled dialog leaves FileName empty, so the method exits silently with no
             // message.
-            if (fontName == null || fontName == String.Empty || fontName == "")
+            if (fontName == null || fontName == String.Empty)
             {
                 return;
             }
             // The chosen font is stored in the archive under this internal path, whatever its file
             // name on disk.
-            String tefollowName = @"Fonts\dfst-m3u.ttf";// add above file and change target file name               
-            DebugMessage(@"mpqName=" + mpqName.ToString());
+            String targetName = @"Fonts\dfst-m3u.ttf";// add above file and change target file name               
+            DebugMessage(@"mpqName=" + mpqName);
             if (!(File.Exists(mpqName)))
             {
                 MessageBox.Show("找不到魔兽安装目录或者你的魔兽文件有缺失，建议你先修复下注册表！",
@@ -92,41 +92,41 @@ namespace FontCraft
             AddFileSecurity(mpqName, "Everyone", FileSystemRights.FullControl, AccessControlType.Allow);
             //open a archive
             IntPtr hMPQ = IntPtr.Zero;
-            Boolean FCPin = SFileOpenArchive(Marshal.StringToHGlobalAnsi(mpqName), 0, 0, ref hMPQ);
+            Boolean openPin = SFileOpenArchive(Marshal.StringToHGlobalAnsi(mpqName), 0, 0, ref hMPQ);
 
-            DebugMessage(@"open=" + FCPin.ToString());
+            DebugMessage(@"open=" + openPin.ToString());
             //add font file
-            if (FCPin)
+            if (openPin)
             {
                 // Removing the old entry first lets the add below take its name. The result is
                 // only logged, so the add still runs when no old entry exists.
                 Boolean delPin = SFileRemoveFile(
                     hmpq: hMPQ,
-                    szFileName: Marshal.StringToHGlobalAnsi(tefollowName),
+                    szFileName: Marshal.StringToHGlobalAnsi(targetName),
                     dwSearchScope: 0);
                 DebugMessage(@"del=" + delPin.ToString());
                 // Flag 0x08000000 is marked as recompression, and zlib (0x10) is used for the
                 // first sector and for the rest alike.
-                Boolean FCiPin = SFileAddFileEx(
+                Boolean addPin = SFileAddFileEx(
                     hmpq: hMPQ,
                     szMpqNameIntPtr: Marshal.StringToHGlobalAnsi(fontName),
-                    szArchiveNamePtr: Marshal.StringToHGlobalAnsi(tefollowName),
+                    szArchiveNamePtr: Marshal.StringToHGlobalAnsi(targetName),
                     dwFlags: 0x08000000, //Recompression
                     dwCompression: 0x00000010,  //zLib
                     dwCompressionNext: 0x00000010);//zLib
-                DebugMessage(@"add=" + FCiPin.ToString());
+                DebugMessage(@"add=" + addPin.ToString());
                 //recompress archive
-                if (FCiPin)
+                if (addPin)
                 {
                     // Compaction runs only after a successful add. The null list-file pointer
                     // means no external list file is passed.
                     Boolean compactPin = SFileCompactArchive(hMPQ, IntPtr.Zero, false);
                     DebugMessage(@"recompact=" + compactPin.ToString());
-                    recompareResult = compactPin ? @"（recompression）" : @"（non-recompression）";
+                    recompressResult = compactPin ? @"（recompression）" : @"（non-recompression）";
                 }
                 // Success depends only on the add. A failed compaction changes only the suffix of
                 // the success message.
-                CraftPin = FCiPin ? true : false;
+                CraftPin = addPin;
             }
             else
             {
@@ -139,7 +139,7 @@ namespace FontCraft
             SFileCloseArchive(hMPQ);
             if (CraftPin)
             {
-                MessageBox.Show("安装成功！" + recompareResult, "FontCraft by fentania");
+                MessageBox.Show("安装成功！" + recompressResult, "FontCraft by fentania");
             }
             else
             {
@@ -153,13 +153,13 @@ namespace FontCraft
             String fontName = String.Empty;
             try
             {
-                OpenFileDialog CraftDEMO = new OpenFileDialog();
-                CraftDEMO.Filter = @" 字体文件（*.ttf）|*.ttf";
-                CraftDEMO.Title = @"打开你要安装的字体";
+                OpenFileDialog CraftDialog = new OpenFileDialog();
+                CraftDialog.Filter = @" 字体文件（*.ttf）|*.ttf";
+                CraftDialog.Title = @"打开你要安装的字体";
                 // The dialog result is not checked, and FileName alone tells whether a file was
                 // chosen.
-                CraftDEMO.ShowDialog();
-                fontName = CraftDEMO.FileName;
+                CraftDialog.ShowDialog();
+                fontName = CraftDialog.FileName;
             }
             catch
             {
@@ -190,10 +190,8 @@ namespace FontCraft
         //  choose debug mode
         private static void DebugMessage(String messegeStr)
         {
-            // choose debug mode
-            Boolean debugPin = Boolean.Parse("false");
-            // debugPin is parsed from a literal "false", so these messages never appear.
-            if (debugPin)
+            // ShowDebugMessage is false, so these messages never appear.
+            if (ShowDebugMessage)
             {
                 MessageBox.Show(messegeStr);
             }
