@@ -40,11 +40,9 @@ namespace War3Fix
                 System.Windows.Forms.MessageBox.Show(fm, e.Message, "Error");
                 return openexeState;
             }
-            Int64 aa = SetParent(appWin, fm.Handle).ToInt64();
-            if (aa > 0)
+            if (SetParent(appWin, fm.Handle).ToInt64() > 0)
             {
-                bool bb = MoveWindow(appWin, 0, 0, fm.Width + 2, fm.Height, true);
-                if (bb)
+                if (MoveWindow(appWin, 0, 0, fm.Width + 2, fm.Height, true))
                 {
                     openexeState = true;
                     fm.Text = "魔兽";

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Windows.Forms;
 using System.Reflection;
 namespace War3Fix
 {
@@ -12,19 +11,18 @@ namespace War3Fix
             try
             {
                 System.Random rd = new Random();
-                string assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name.ToString();
+                string assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
                 Stream myStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(assemblyName + ".Resources.War3RegFixer.exe");
-                byte[] my = new byte[myStream.Length];
-                myStream.Read(my, 0, (int)myStream.Length);
-                SaveFileDialog dbFileName = new SaveFileDialog();
+                byte[] exeBytes = new byte[myStream.Length];
+                myStream.Read(exeBytes, 0, (int)myStream.Length);
 
                 //取系统临时目录
                 filefullname = System.IO.Path.GetTempPath() +"/" + "regfix" + (rd.Next().ToString()) + ".exe";
-                FileStream dbfilestream = new FileStream(filefullname, FileMode.Create);
-                BinaryWriter binaryWriter = new BinaryWriter(dbfilestream);
-                binaryWriter.Write(my, 0, my.Length);
+                FileStream fileStream = new FileStream(filefullname, FileMode.Create);
+                BinaryWriter binaryWriter = new BinaryWriter(fileStream);
+                binaryWriter.Write(exeBytes, 0, exeBytes.Length);
                 binaryWriter.Close();
-                dbfilestream.Close();
+                fileStream.Close();
             }
             catch
             {
