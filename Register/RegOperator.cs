@@ -9,8 +9,7 @@ namespace Register
             string regValueStr = string.Empty;
             try
             {
-                RegistryKey baseKey = _registrykey;
-                RegistryKey subKey = baseKey.OpenSubKey(mainKeystr);
+                RegistryKey subKey = _registrykey.OpenSubKey(mainKeystr);
 
                 // A missing subkey or value makes this throw, and the catch returns an empty
                 // string, which looks the same as a stored empty value.
@@ -25,8 +24,7 @@ namespace Register
             bool Flag = false;
             try
             {
-                RegistryKey baseKey = _registrykey;
-                RegistryKey subKey = baseKey.OpenSubKey(mainKeystr, true);
+                RegistryKey subKey = _registrykey.OpenSubKey(mainKeystr, true);
 
                 // DWord kind converts valueStr to a 32-bit integer, so a non-numeric or
                 // out-of-range string throws and the method returns false.
@@ -59,7 +57,7 @@ namespace Register
             try
             {
                 RegistryKey ParentKey = regKey.OpenSubKey(SubKeyPath, true);
-                RegistryKey newKey = ParentKey.CreateSubKey(SubKey);
+                ParentKey.CreateSubKey(SubKey);
                 return true;
             }
             catch { return false; }

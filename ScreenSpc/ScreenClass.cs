@@ -83,7 +83,6 @@ namespace ScreenSpc
         /// </summary>
         public static string[] getRefrash1()
         {
-            string[] strReturn;
             string max = string.Empty;
             string min = string.Empty;
             string currentrr = string.Empty;
@@ -98,8 +97,7 @@ namespace ScreenSpc
                 currentrr = Convert.ToString(mo["CurrentRefreshRate"]);//当前刷新频率
             }
             // Order is fixed as current, max, min, and callers index the array by that position.
-            strReturn = new string[] { currentrr, max, min };
-            return strReturn;
+            return new string[] { currentrr, max, min };
         }
 
         /// <summary>
