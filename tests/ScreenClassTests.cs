@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using Microsoft.Win32;
 using ScreenSpc;
 using Xunit;
@@ -53,6 +54,9 @@ namespace War3Fix.Tests
             File.Copy("/bin/sleep", war3);
             using (Process game = Process.Start(war3, "30"))
             {
+                // The child is named war3 only once it has exec'd, which a busy machine delays.
+                for (int i = 0; i < 50 && Process.GetProcessById(game.Id).ProcessName != "war3"; i++)
+                    Thread.Sleep(100);
                 Assert.False(ScreenClass.IsNotStart());
                 game.Kill();
                 game.WaitForExit();
